@@ -38,8 +38,8 @@ namespace Tallenix.ChatClient.Plugins.Viewer.Sectra_23_2
         /// </summary>
         private IPacsIntegration _integration;
 
-        public string Name { get; }
-        public string Explanation { get; }
+        public string Name { get; } = "Sectra_23_2";
+        public string Explanation { get; } = "Opens exams in the PACS image viewer workstation through an AES-encrypted launch URL.";
 
         public void Initialize(string parameters)
         {
