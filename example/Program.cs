@@ -19,7 +19,7 @@ namespace ExampleHost
             plugin.ExamMadeActive += exam => Console.WriteLine("event ExamMadeActive: " + Describe(exam));
             plugin.ExamClosed += exam => Console.WriteLine("event ExamClosed: " + Describe(exam));
 
-            plugin.Initialize(args.Length > 0 ? args[0] : "");
+            plugin.Initialize(args[0]);
             Console.WriteLine("Initialize returned; commands: login USER, open ORG MRN ACCESSION, close ORG MRN ACCESSION, logout, quit");
 
             string line;
