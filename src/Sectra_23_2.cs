@@ -15,7 +15,6 @@ using Plugin.Client.Common.Models;
 using Plugin.Client.Common.Viewer.Sectra;
 using Tallenix.ChatClient.Plugins.Framework;
 using ExamContext = Plugin.Client.Common.Models.ExamContext;
-using LoginContext = Plugin.Client.Common.Models.LoginRequest;
 using PACSExamContext = Tallenix.ChatClient.Plugins.Framework.PACSExamContext;
 using PACSUserContext = Tallenix.ChatClient.Plugins.Framework.PACSUserContext;
 
@@ -105,7 +104,7 @@ namespace Tallenix.ChatClient.Plugins.Viewer.Sectra_23_2
                 loggedInUser = userContext;
                 // Any exception while building or sending the request yields false instead of
                 // reaching the host.
-                return _integration.Login(new LoginContext()
+                return _integration.Login(new LoginRequest()
                 {
                     UserName = userContext.userName,
                     Domain = GetCurrentDomain()
@@ -217,7 +216,7 @@ namespace Tallenix.ChatClient.Plugins.Viewer.Sectra_23_2
         ///     Triggers when a PACS exam is closed from sectra
         /// </summary>
         /// <param name="examContext"></param>
-        void IPacsCallback.ExamClosed(global::Plugin.Client.Common.Models.ExamContext examContext)
+        void IPacsCallback.ExamClosed(ExamContext examContext)
         {
             // Implemented explicitly because the class also has an event named ExamClosed. The
             // viewer's exam is copied field by field into a host PACSExamContext.
@@ -234,7 +233,7 @@ namespace Tallenix.ChatClient.Plugins.Viewer.Sectra_23_2
         ///     Triggers when a PACS exam is opened within sectra
         /// </summary>
         /// <param name="examContext"></param>
-        void IPacsCallback.ExamOpened(global::Plugin.Client.Common.Models.ExamContext examContext)
+        void IPacsCallback.ExamOpened(ExamContext examContext)
         {
             // Same mapping as ExamClosed, and the event is raised only when the host has
             // subscribed.
