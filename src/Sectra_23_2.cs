@@ -125,10 +125,9 @@ namespace Tallenix.ChatClient.Plugins.Viewer.Sectra_23_2
         {
             try
             {
-                Domain currentDomain = Domain.GetCurrentDomain();
-                return currentDomain.Name;
+                return Domain.GetCurrentDomain().Name;
             }
-            catch (System.Exception)
+            catch (Exception)
             {
                 Log("Error: Not able to detect current domain name.");
                 return "";
@@ -143,8 +142,7 @@ namespace Tallenix.ChatClient.Plugins.Viewer.Sectra_23_2
                 Log("Logging out...");
                 // If Initialize never ran, _integration is null and this throws, and the catch
                 // below turns that into false.
-                var result = _integration.Logout();
-                return result;
+                return _integration.Logout();
             }
             catch (Exception ex)
             {
@@ -194,18 +192,14 @@ namespace Tallenix.ChatClient.Plugins.Viewer.Sectra_23_2
 
         public void Log(string message)
         {
-            var logger = SectraLogger.GetLogger();
-
-            logger.Information(message);
+            SectraLogger.GetLogger().Information(message);
         }
 
         public void LogError(string message, Exception e)
         {
-            var logger = SectraLogger.GetLogger();
-
             // Appends the exception's ToString, so the type, message and stack trace land on one
             // log line.
-            logger.Error(message + " " + e);
+            SectraLogger.GetLogger().Error(message + " " + e);
         }
 
         #endregion
